@@ -51,8 +51,6 @@ namespace Resto.Front.Api.Data.Common
     {
         public Guid Id { get; set; } = Guid.NewGuid();
 
-        public string Name { get; set; }
-
         public PaymentTypeKind Kind { get; set; }
     }
 }
