@@ -1,4 +1,6 @@
+using System.Reactive;
 using System.Reactive.Linq;
+using Akavache;
 using Plugin.EvbeNor.App.Extensions.Order;
 using Xunit;
 
@@ -6,6 +8,19 @@ namespace Plugin.EvbeNor.App.Tests
 {
     public class CacheTests : PluginTest
     {
+        /// <summary>
+        /// Кэш, который не отвечает
+        /// </summary>
+        private class HangingCache : IBlobCache
+        {
+            public IObservable<Unit> InsertObject<T>(string key, T value) => Observable.Never<Unit>();
+            public IObservable<T> GetObject<T>(string key) => Observable.Never<T>();
+            public IObservable<DateTimeOffset?> GetObjectCreatedAt<T>(string key) => Observable.Never<DateTimeOffset?>();
+            public IObservable<IEnumerable<string>> GetAllKeys() => Observable.Never<IEnumerable<string>>();
+            public IObservable<Unit> Invalidate(string key) => Observable.Never<Unit>();
+            public IObservable<Unit> InvalidateAll() => Observable.Never<Unit>();
+        }
+
         [Fact]
         public void CacheInsert_ThenCacheGet_ReadsValueBack_AndMissingKeyGivesDefault()
         {
@@ -15,7 +30,8 @@ namespace Plugin.EvbeNor.App.Tests
             Assert.Equal(42, orderId.CacheGet<int>("Comment", PluginContext.BlobCache));
             Assert.Equal(42, orderId.CacheGet<int>("Comment", PluginContext.BlobCache, 1));
             Assert.Equal(0, Guid.NewGuid().CacheGet<int>("Comment", PluginContext.BlobCache));
-            Assert.Null(orderId.CacheGet<string>("Missing", PluginContext.BlobCache, 1));
+            Assert.DoesNotContain("ERROR", CaptureIikoLog(() => Assert.Null(orderId.CacheGet<string>("Missing", PluginContext.BlobCache, 1))));
+            Assert.Contains("ERROR", CaptureIikoLog(() => Assert.Null(orderId.CacheGet<string>("Comment", new HangingCache(), 1))));
 
             orderId.CacheClear("Comment", PluginContext.BlobCache);
             Assert.Equal(0, orderId.CacheGet<int>("Comment", PluginContext.BlobCache));

@@ -32,6 +32,12 @@ namespace Plugin.EvbeNor.App.Tests
 
             Assert.Equal(700m, order.GetMainPaymentLimit()!.MaxSum);
             Assert.Equal(1000m, order.GetGuestBalance());
+
+            IikoCardServer.GuestWallets[Phone].RemoveAt(1);
+            order.UpdatePaymentLimits(PluginContext.GuestClient, PluginContext.PosConfig);
+
+            Assert.Equal(700m, order.GetMainPaymentLimit()!.MaxSum);
+            Assert.Equal(0m, order.GetGuestBalance());
         }
 
         [Fact]
@@ -49,7 +55,7 @@ namespace Plugin.EvbeNor.App.Tests
         }
 
         [Fact]
-        public void UpdatePaymentLimits_UnknownWalletOrLimit_SavesZeroLimit()
+        public void UpdatePaymentLimits_UnknownWalletOrLimitOrSlowServer_SavesZeroLimit()
         {
             var order = AddOrder();
             IikoCardServer.Wallets[PluginContext.PosConfig.WalletId!.Value].PaymentLimit = null;
@@ -59,6 +65,12 @@ namespace Plugin.EvbeNor.App.Tests
 
             order.SetMainPaymentLimit(new PaymentLimit { MaxSum = 1m });
             IikoCardServer.Wallets.Clear();
+
+            order.UpdatePaymentLimits(PluginContext.GuestClient, PluginContext.PosConfig);
+            Assert.Equal(0m, order.GetMainPaymentLimit()!.MaxSum);
+
+            IikoCardServer.Wallets[PluginContext.PosConfig.WalletId!.Value] = new WalletInfo { ProgramName = "Бонусы", PaymentLimit = new PaymentLimit { MaxSum = 700m } };
+            IikoCardServer.ResponseDelay = TimeSpan.FromSeconds(5);
 
             order.UpdatePaymentLimits(PluginContext.GuestClient, PluginContext.PosConfig);
             Assert.Equal(0m, order.GetMainPaymentLimit()!.MaxSum);

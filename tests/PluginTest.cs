@@ -30,6 +30,7 @@ namespace Plugin.EvbeNor.App.Tests
             Resto.Front.Api.PluginContext.Operations = Host;
             Plugin = new EvbeNorPlugin();
 
+            IikoCardServer.ResponseDelay = TimeSpan.Zero;
             IikoCardServer.Wallets.Clear();
             IikoCardServer.Wallets[PluginContext.PosConfig.WalletId!.Value] = new WalletInfo { ProgramName = "Бонусы", PaymentLimit = new PaymentLimit { MaxSum = 700m } };
             IikoCardServer.GuestWallets["+79990000002"] = new List<Wallet> { new() { Name = "Бонусы", Balance = 5m } };

@@ -22,6 +22,11 @@ namespace Clients.IikoCard.Pos
         /// Кошельки гостей по номеру телефона
         /// </summary>
         public static Dictionary<string, List<Wallet>> GuestWallets { get; } = new Dictionary<string, List<Wallet>>();
+
+        /// <summary>
+        /// Время, за которое сервер отвечает на запрос кошелька
+        /// </summary>
+        public static TimeSpan ResponseDelay { get; set; }
     }
 
     /// <summary>
@@ -36,6 +41,8 @@ namespace Clients.IikoCard.Pos
         /// <exception cref="PaymentLimitNotFoundException">У кошелька нет лимита</exception>
         public static WalletInfo GetWallet(this IOrder order, Guid walletId)
         {
+            System.Threading.Thread.Sleep(IikoCardServer.ResponseDelay);
+
             if (!IikoCardServer.Wallets.TryGetValue(walletId, out var wallet))
                 throw new WalletIdNotFoundException($"Кошелёк {walletId} не найден");
 

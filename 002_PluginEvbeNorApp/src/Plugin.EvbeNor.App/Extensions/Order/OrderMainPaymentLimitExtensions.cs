@@ -74,7 +74,7 @@ namespace Plugin.EvbeNor.App.Extensions.Order
                         });
 
                 // Таймаут запроса
-                var timeoutPolicy = Polly.Policy.Timeout(3);
+                var timeoutPolicy = Polly.Policy.Timeout(3, Polly.Timeout.TimeoutStrategy.Pessimistic);
 
                 // Обновляем заказ до актуальной версии
                 order = order.TryGetCurrentVersion();
@@ -108,8 +108,8 @@ namespace Plugin.EvbeNor.App.Extensions.Order
                         var walletsInfo = guestClient.GetWallets(clientPhone, SearchScopeMode.Global).Data.Wallets;
 
                         // Достаем необходимый баланс только по программе лояльности
-                        // ответ не может быть null т.к. не можем обратиться к POS без кошелька, который его полностью возможен определить
-                        var guestBalance = walletsInfo?.FirstOrDefault(item => item.Name.Equals(programName, StringComparison.OrdinalIgnoreCase)).Balance ?? 0.0M;
+                        // кошелька по программе у гостя может не быть, тогда баланс 0
+                        var guestBalance = walletsInfo?.FirstOrDefault(item => item.Name.Equals(programName, StringComparison.OrdinalIgnoreCase))?.Balance ?? 0.0M;
                         order.SetClientBalance(guestBalance);
                     }
 
