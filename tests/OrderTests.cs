@@ -58,6 +58,12 @@ namespace Plugin.EvbeNor.App.Tests
         public void UpdatePaymentLimits_UnknownWalletOrLimitOrSlowServer_SavesZeroLimit()
         {
             var order = AddOrder();
+            IikoCardServer.ResponseDelay = TimeSpan.FromSeconds(5);
+
+            order.UpdatePaymentLimits(PluginContext.GuestClient, PluginContext.PosConfig);
+            Assert.Equal(0m, order.GetMainPaymentLimit()!.MaxSum);
+
+            IikoCardServer.ResponseDelay = TimeSpan.Zero;
             IikoCardServer.Wallets[PluginContext.PosConfig.WalletId!.Value].PaymentLimit = null;
 
             order.UpdatePaymentLimits(PluginContext.GuestClient, PluginContext.PosConfig);
@@ -65,12 +71,6 @@ namespace Plugin.EvbeNor.App.Tests
 
             order.SetMainPaymentLimit(new PaymentLimit { MaxSum = 1m });
             IikoCardServer.Wallets.Clear();
-
-            order.UpdatePaymentLimits(PluginContext.GuestClient, PluginContext.PosConfig);
-            Assert.Equal(0m, order.GetMainPaymentLimit()!.MaxSum);
-
-            IikoCardServer.Wallets[PluginContext.PosConfig.WalletId!.Value] = new WalletInfo { ProgramName = "Бонусы", PaymentLimit = new PaymentLimit { MaxSum = 700m } };
-            IikoCardServer.ResponseDelay = TimeSpan.FromSeconds(5);
 
             order.UpdatePaymentLimits(PluginContext.GuestClient, PluginContext.PosConfig);
             Assert.Equal(0m, order.GetMainPaymentLimit()!.MaxSum);
