@@ -31,23 +31,23 @@ using (new EvbeNorPlugin())
     IikoCardServer.GuestWallets[phone] = new List<Wallet> { new Wallet { Name = "Бонусы", Balance = 1000m } };
 
     order.Id.CacheInsert("Comment", "стол у окна", Context.BlobCache);
-    Console.WriteLine($"J3 кэш: {order.Id.CacheGet<string>("Comment", Context.BlobCache, 1)}; нет ключа: {order.Id.CacheGet<string>("None", Context.BlobCache) ?? "null"}");
+    Console.WriteLine($"кэш: {order.Id.CacheGet<string>("Comment", Context.BlobCache, 1)}; нет ключа: {order.Id.CacheGet<string>("None", Context.BlobCache) ?? "null"}");
 
     split.SetParentId(order.Id);
-    Console.WriteLine($"J5 родитель заказа 2: {split.GetParentId() == order.Id}; заказа 1: {order.GetParentId() == order.Id}");
+    Console.WriteLine($"родитель заказа 2: {split.GetParentId() == order.Id}; заказа 1: {order.GetParentId() == order.Id}");
 
     order.AddClient(phone);
-    Console.WriteLine($"J6 гость заказа 1: {order.GetCustomer(host) == guest}");
+    Console.WriteLine($"гость заказа 1: {order.GetCustomer(host) == guest}");
 
     other.SetPointsReserve(200m, host);
-    Console.WriteLine($"J8 с бонусами до: {order.CheckWithBonuses()}, после: {order.AsWithBonuses().CheckWithBonuses()}");
-    Console.WriteLine($"J7 лимит: {order.GetMainPaymentLimit()?.MaxSum}; баланс гостя: {order.GetGuestBalance()}");
+    Console.WriteLine($"с бонусами до: {order.CheckWithBonuses()}, после: {order.AsWithBonuses().CheckWithBonuses()}");
+    Console.WriteLine($"лимит: {order.GetMainPaymentLimit()?.MaxSum}; баланс гостя: {order.GetGuestBalance()}");
 
     var reserve = order.CalcPointsReserve(host, Context.GuestClient, Context.PosConfig);
-    Console.WriteLine($"J9 резерв: {order.SetPointsReserve(reserve, host).GetPointsReserve()} (баланс 1000 - резерв заказа 3: 200 - бонусы заказа 2: 150)");
+    Console.WriteLine($"резерв: {order.SetPointsReserve(reserve, host).GetPointsReserve()} (баланс 1000 - резерв заказа 3: 200 - бонусы заказа 2: 150)");
 
     Context.BlobCache.CacheClearOldData(TimeSpan.FromHours(1));
-    Console.WriteLine($"J4 ключей после очистки старых: {Context.BlobCache.GetAllKeys().Wait().Count()}");
+    Console.WriteLine($"ключей после очистки старых: {Context.BlobCache.GetAllKeys().Wait().Count()}");
     Context.BlobCache.CacheClearAll();
-    Console.WriteLine($"J4 ключей после полной очистки: {Context.BlobCache.GetAllKeys().Wait().Count()}");
+    Console.WriteLine($"ключей после полной очистки: {Context.BlobCache.GetAllKeys().Wait().Count()}");
 }
