@@ -4,8 +4,6 @@ using Serilog;
 using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace Plugin.EvbeNor.App.Extensions.Order
 {
@@ -60,7 +58,6 @@ namespace Plugin.EvbeNor.App.Extensions.Order
             int? timeout = null)
         {
             var cacheKey = $"{key}-{orderId}";
-            var sw = System.Diagnostics.Stopwatch.StartNew();
 
             try
             {

@@ -67,7 +67,7 @@ namespace Plugin.EvbeNor.App.Extensions.Order
                 var retryPolicy = Polly.Policy
                     .Handle<WalletIdNotFoundException>().OrInner<PaymentLimitNotFoundException>()
                     .WaitAndRetry(10,
-                        item => TimeSpan.FromMilliseconds(500),
+                        retryAttempt => TimeSpan.FromMilliseconds(500),
                         (ex, timeSpan, retryNumber, context) =>
                         {
                             Log.Information("Get limits failed. Error: {Error}. Waiting {TimeSpan} before retrying. Attempt number {RetryNumber}. ", ex.GetType().Name, timeSpan, retryNumber);

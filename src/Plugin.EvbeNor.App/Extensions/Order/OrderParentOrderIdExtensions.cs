@@ -2,7 +2,6 @@ using JetBrains.Annotations;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using System;
-using Plugin.EvbeNor.App.Extensions.Order;
 
 namespace Plugin.EvbeNor.App.Extensions.Order
 {
